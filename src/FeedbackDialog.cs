@@ -1,7 +1,11 @@
 using System;
 using System.Drawing;
+using System.IO;
+using System.Net;
 using System.Net.Mail;
+using System.Text;
 using System.Threading.Tasks;
+using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
 namespace VelneNo {
@@ -156,6 +160,34 @@ namespace VelneNo {
                     }
                 }
             });
+        }
+    }
+
+    /// <summary>
+    /// Posts a message to the licence service, which hands it to its mail service. Returns on a
+    /// 2xx answer; anything else throws with text that the dialog shows as it is.
+    /// </summary>
+    internal static class FeedbackClient {
+        public static void Deliver(string kind, string message, string email) {
+            byte[] body = Encoding.UTF8.GetBytes(new JavaScriptSerializer().Serialize(new { kind = kind, message = message, email = email, version = AppVersion.Display }));
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(OnlineLicensing.Endpoint + "/api/feedback");
+            request.Method = "POST";
+            request.Timeout = 20000;
+            request.ReadWriteTimeout = 20000;
+            request.ContentType = "application/json; charset=utf-8";
+            request.ContentLength = body.Length;
+            try {
+                using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse()) {
+                    int code = (int)response.StatusCode;
+                    if (code < 200 || code > 299) throw new InvalidOperationException("Server zprávu nepřijal (kód " + code + ").");
+                }
+            } catch (WebException error) {
+                using (HttpWebResponse refused = error.Response as HttpWebResponse) {
+                    if (refused != null) throw new InvalidOperationException("Server zprávu nepřijal (kód " + (int)refused.StatusCode + ").", error);
+                }
+                throw new InvalidOperationException("Server pro zprávy nyní neodpovídá. Zkontrolujte internet nebo to zkuste později.", error);
+            }
         }
     }
 }

@@ -422,4 +422,82 @@ namespace VelneNo
         }
         private static T Place<T>(T c, int x, int y, int w, int h) where T : Control { c.SetBounds(x, y, w, h); return c; }
     }
+
+    /// <summary>
+    /// Offline activation with a serial code; a code that LicenseManager does not know goes on to
+    /// the licence service through OnlineRedeemDialog. DialogResult.OK means the full version is
+    /// now active.
+    /// </summary>
+    internal sealed class ActivationDialog : Form
+    {
+        public ActivationDialog()
+        {
+            Text = "Aktivace plné verze KlidKlik";
+            StartPosition = FormStartPosition.CenterParent;
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            ClientSize = new Size(580, 330);
+            AutoScaleMode = AutoScaleMode.Dpi;
+            BackColor = Theme.Background;
+            Label title = Theme.Label("Aktivovat plnou verzi", 20F, true);
+            title.SetBounds(20, 20, 540, 50);
+            Label status = Theme.Label(LicenseManager.Status, 10.5F, false, Theme.Muted);
+            status.SetBounds(20, 74, 540, 30);
+            Label prompt = Theme.Label("Sériové číslo z e-mailu:", 11F);
+            prompt.SetBounds(20, 118, 530, 26);
+            TextBox code = Theme.Entry("");
+            code.SetBounds(20, 147, 535, 36);
+            Label state = Theme.Label("", 10F, false, Theme.Warning);
+            state.SetBounds(20, 192, 535, 50);
+            Button close = Theme.Button("Zavřít", false, 142);
+            close.SetBounds(240, 262, 142, 48);
+            close.Click += delegate { Close(); };
+            Button activate = Theme.Button("Aktivovat", true, 157);
+            activate.SetBounds(397, 262, 157, 48);
+            Controls.AddRange(new Control[] { title, status, prompt, code, state, close, activate });
+            AcceptButton = activate;
+            CancelButton = close;
+            activate.Click += delegate
+            {
+                if (code.Text.Trim().Length == 0)
+                {
+                    MessageBox.Show(this, "Zadejte sériové číslo.", "KlidKlik", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    return;
+                }
+                if (LicenseManager.Activate(code.Text)) { DialogResult = DialogResult.OK; Close(); return; }
+                using (OnlineRedeemDialog online = new OnlineRedeemDialog(code.Text.Trim()))
+                {
+                    online.ShowDialog(this);
+                    if (online.ActivatedLicense) { DialogResult = DialogResult.OK; Close(); }
+                    else state.Text = "Sériové číslo se nepodařilo ověřit.";
+                }
+            };
+        }
+    }
+
+    internal sealed class ThankYouDialog : Form
+    {
+        public ThankYouDialog()
+        {
+            Text = "Děkujeme – KlidKlik";
+            StartPosition = FormStartPosition.CenterParent;
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            ClientSize = new Size(540, 250);
+            AutoScaleMode = AutoScaleMode.Dpi;
+            BackColor = Theme.Background;
+            Label title = Theme.Label("Děkujeme!", 22F, true);
+            title.SetBounds(24, 20, 490, 50);
+            Label text = Theme.Label("Plná verze KlidKlik je aktivní. Můžete mít libovolný počet dlaždic i vlastní dlaždice s obrázkem.", 12F, false, Theme.Muted);
+            text.SetBounds(26, 80, 490, 80);
+            Button close = Theme.Button("Zavřít", true, 150);
+            close.SetBounds(364, 180, 150, 48);
+            close.Click += delegate { Close(); };
+            Controls.AddRange(new Control[] { title, text, close });
+            AcceptButton = close;
+            CancelButton = close;
+        }
+    }
 }

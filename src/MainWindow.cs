@@ -301,6 +301,7 @@ namespace VelneNo
         /// and never returns less than 1.
         /// </summary>
         private int Px(int value) { return Math.Max(1, (int)Math.Round(value * Math.Max(1.0f, DeviceDpi / 96.0f))); }
+        private new int DeviceDpi { get { return GraphicTools.ScreenDpi; } }
 
         private void LayoutHeader()
         {

@@ -24,6 +24,7 @@ internal class PrimaButton : Button
         // custom drawing, and double buffering avoids flicker on hover changes.
         SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
     }
+    private new int DeviceDpi => GraphicTools.ScreenDpi;
     protected override void OnPaint(PaintEventArgs e)
     {
         var g = e.Graphics;

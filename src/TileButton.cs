@@ -39,6 +39,7 @@ namespace VelneNo
         }
         public string RuntimeDetail { get; set; }
         public string TileName { get { return item.Name; } }
+        private new int DeviceDpi { get { return GraphicTools.ScreenDpi; } }
         /// <summary>
         /// Maps a tile to the style key that picks both its colour in Ink and its glyph in
         /// DrawLargeIcon. A null name is treated as empty, so such a tile falls through to "web"
