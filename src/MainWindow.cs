@@ -656,8 +656,8 @@ namespace VelneNo
             }
             else
             {
-                string label = expired ? "DEMO skončilo"
-                    : LicenseManager.TimeIssue ? "DEMO  •  zkontrolujte datum"
+                string label = LicenseManager.TimeIssue ? "DEMO  •  zkontrolujte datum"
+                    : expired ? "DEMO skončilo"
                     : "DEMO  •  zbývá " + Math.Max(0, (int)LicenseManager.Remaining.TotalDays) + " dní  •  max. 8 dlaždic  •  bez vlastních zástupců";
                 // On narrow footers the long demo text is shortened; a time issue then shows the
                 // remaining days instead of its warning text.
