@@ -33,7 +33,7 @@ namespace VelneNo {
             TextBox call = Field("Odkaz na videohovor s rodinou (https://…)", settings.FamilyCallUrl, 28, 220, 642);
             TextBox person = Field("Pomocník", settings.SupportPerson, 28, 290, 300);
             TextBox phone = Field("Telefon pomocníka", settings.SupportPhone, 360, 290, 310);
-            TextBox pin = Field(string.IsNullOrEmpty(settings.HelperPinHash) ? "PIN pomocníka (4–8 číslic, nepovinné)" : "Nový PIN pomocníka (prázdné = beze změny)", "", 28, 360, 300);
+            TextBox pin = Field(string.IsNullOrEmpty(settings.HelperPinHash) ? "PIN pomocníka (4–8 číslic)" : "Nový PIN (jinak beze změny)", "", 28, 360, 300);
             pin.PasswordChar = '●';
             pin.MaxLength = 8;
             CheckBox removePin = Check("Odebrat PIN", false, 360, 388);

@@ -34,9 +34,12 @@ public class StatusAndPowerTests
         Ui.Settings();
         using var window = Ui.Start();
         Power(window, "Vypnout počítač", Ui.Answer("Opravdu chcete vypnout celý počítač?", "Ne"));
+        Ui.Pump(500);
+        Assert.Equal("", Ui.StubCalls);
+        Power(window, "Vypnout počítač", Ui.Answer("Opravdu chcete vypnout celý počítač?", "Ano"));
+        Assert.True(Ui.Until(() => Ui.StubCalls.Contains("shutdown.exe /s /t 0")));
         Power(window, "Restartovat počítač", Ui.Answer("Opravdu chcete restartovat celý počítač?", "Ano"));
         Assert.True(Ui.Until(() => Ui.StubCalls.Contains("shutdown.exe /r /t 0")));
-        Assert.DoesNotContain("/s", Ui.StubCalls);
         Power(window, "Ukončit KlidKlik", Ui.Answer("Opravdu chcete ukončit KlidKlik?", "Ano"));
         Assert.True(window.IsDisposed || !window.Visible);
     }
