@@ -19,7 +19,7 @@ public class TileTests
     public void DocumentsTileOpensTheFolderInExplorer()
     {
         using var window = StartWith("folder", "");
-        Ui.Click(Ui.Tile(window, "Dokumenty"));
+        Ui.Run(() => Ui.Click(Ui.Tile(window, "Dokumenty")));
         string documents = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
         Assert.True(Ui.Until(() => Ui.StubCalls.Contains("explorer.exe " + documents)), Ui.StubCalls);
     }
