@@ -54,10 +54,11 @@ public class TileTests
         var seen = Ui.Run(() => Ui.Click(Ui.Tile(window, "Potřebuji pomoc")),
             new Step("Pomoc s počítačem", f => Ui.Press(f, "Telefon pomocníka")),
             Ui.Answer("Telefon pomocníka byl zkopírován", "OK"),
-            new Step("Pomoc s počítačem", f => Ui.Press(f, "Zavřít")));
+            new Step("Pomoc s počítačem", f => { Ui.Press(f, "Rychlý pomocník Windows"); Ui.Press(f, "Zavřít"); }));
         Assert.Contains("Jana Nováková", seen[0]);
         Assert.Contains("Telefon: +420 777 123 456", seen[0]);
         Assert.Equal("+420 777 123 456", Clipboard.GetText());
+        Assert.True(Ui.Until(() => Ui.StubCalls.Contains("quickassist.exe")));
     }
 
     [Fact]
