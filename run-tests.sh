@@ -7,7 +7,7 @@ cd "$(dirname "$0")"
 export NUGET_PACKAGES="${NUGET_PACKAGES:-$HOME/.nuget/packages}" DOTNET_CLI_HOME="${DOTNET_CLI_HOME:-$HOME}"
 dotnet build tests/VelneNo.Tests.csproj -nologo -v q
 profile=$(mktemp -d)
-# The licence-service stand-in that the tests start runs from the profile: it goes with it.
-trap 'pkill -f "$profile/licence-service" || true; rm -rf "$profile"' EXIT
+# The stand-ins that the tests start run from the profile: they go with it.
+trap 'pkill -f "$profile/" || true; rm -rf "$profile"' EXIT
 HOME="$profile" XDG_DATA_HOME="$profile/data" xvfb-run -a -s "-screen 0 1366x900x24" \
     dotnet test tests/VelneNo.Tests.csproj --no-build -nologo "$@"

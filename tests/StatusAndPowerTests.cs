@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Windows.Forms;
 using Xunit;
 
@@ -25,6 +26,36 @@ public class StatusAndPowerTests
         Assert.True(Ui.Until(() => Ui.Tile(window, "Počasí").RuntimeDetail == "Počasí nyní není dostupné"));
         Assert.False(Ui.Get<Label>(window, "batteryIndicator").Visible);
         Assert.Matches("^[0-2][0-9]:[0-5][0-9]$", Ui.Get<Label>(window, "clock").Text);
+    }
+
+    [Fact]
+    public void OnlineHeaderAndWeatherTileGoThroughTheInternetStandIn()
+    {
+        Ui.Fresh();
+        Ui.Settings(s => { s.WeatherCity = "Brno"; s.Tiles.Add(new TileItem("Počasí", "Předpověď", "web", "https://www.chmi.cz/")); });
+        string weather = Path.Combine(Ui.StandInState("internet"), "weather.json");
+        IWebProxy before = Ui.UseInternet();
+        try
+        {
+            File.WriteAllText(weather, "{\"temperature_2m\": 21.6, \"weather_code\": 0}");
+            using var window = Ui.Start();
+            Assert.True(Ui.Until(() => Ui.Get<Label>(window, "internetIndicator").Text == "● Internet funguje"));
+            Assert.True(Ui.Until(() => Ui.Tile(window, "Počasí").RuntimeDetail == "22 °C, jasno · Brno"));
+            foreach (var (code, sky) in new[] { (2, "polojasno"), (48, "mlha"), (67, "déšť"), (71, "sněžení"), (82, "přeháňky"), (95, "bouřky"), (68, "proměnlivo") })
+            {
+                File.WriteAllText(weather, "{\"temperature_2m\": -3.2, \"weather_code\": " + code + "}");
+                Ui.Call(window, "RefreshWeatherAsync");
+                Assert.True(Ui.Until(() => Ui.Tile(window, "Počasí").RuntimeDetail == "-3 °C, " + sky + " · Brno"), sky);
+            }
+            Ui.Get<AppSettings>(window, "settings").WeatherCity = "Kocourkov";
+            Ui.Call(window, "RefreshWeatherAsync");
+            Assert.True(Ui.Until(() => Ui.Tile(window, "Počasí").RuntimeDetail == "Počasí nyní není dostupné"));
+        }
+        finally
+        {
+            WebRequest.DefaultWebProxy = before;
+            File.Delete(weather);
+        }
     }
 
     [Fact]

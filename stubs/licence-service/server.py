@@ -31,13 +31,13 @@ STATE_DIR = "."
 BASE_URL = ""
 
 
-def make_cert(state_dir):
+def make_cert(state_dir, names=("localhost",)):
     cert = os.path.join(state_dir, "cert.pem")
     key = os.path.join(state_dir, "key.pem")
     if not os.path.exists(cert):
         subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes",
-                        "-days", "3650", "-subj", "/CN=localhost",
-                        "-addext", "subjectAltName=DNS:localhost",
+                        "-days", "3650", "-subj", "/CN=" + names[0],
+                        "-addext", "subjectAltName=" + ",".join("DNS:" + n for n in names),
                         "-keyout", key, "-out", cert],
                        check=True, stdout=subprocess.DEVNULL, stderr=subprocess.DEVNULL)
         if shutil.which("cert-sync"):
@@ -142,15 +142,30 @@ class Handler(BaseHTTPRequestHandler):
             self.send(404, {"error": "not found"})
 
 
-def main():
-    global STATE_DIR, BASE_URL
+def arguments():
+    """STATE_DIR (made if missing) and PORT from the command line."""
     if len(sys.argv) not in (2, 3):
         sys.exit("usage: python3 server.py STATE_DIR [PORT]")
-    STATE_DIR = os.path.abspath(sys.argv[1])
-    port = int(sys.argv[2]) if len(sys.argv) == 3 else 0
-    os.makedirs(STATE_DIR, exist_ok=True)
-    cert, key = make_cert(STATE_DIR)
+    state_dir = os.path.abspath(sys.argv[1])
+    os.makedirs(state_dir, exist_ok=True)
+    return state_dir, int(sys.argv[2]) if len(sys.argv) == 3 else 0
 
+
+def serve(server):
+    """Serves until SIGTERM or Ctrl+C."""
+    signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
+    try:
+        server.serve_forever()
+    except (KeyboardInterrupt, SystemExit):
+        pass
+    finally:
+        server.server_close()
+
+
+def main():
+    global STATE_DIR, BASE_URL
+    STATE_DIR, port = arguments()
+    cert, key = make_cert(STATE_DIR)
     server = Server(("127.0.0.1", port), Handler)
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     context.load_cert_chain(cert, key)
@@ -165,13 +180,7 @@ def main():
         f.write(BASE_URL)
     print(BASE_URL, flush=True)
 
-    signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
-    try:
-        server.serve_forever()
-    except (KeyboardInterrupt, SystemExit):
-        pass
-    finally:
-        server.server_close()
+    serve(server)
 
 
 if __name__ == "__main__":
