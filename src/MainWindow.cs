@@ -192,9 +192,10 @@ namespace VelneNo
                 Margin = new Padding(0)
             };
             body.Controls.Add(tileGrid);
-            // Index 0 puts section in front in the z-order, so the docked tileGrid fills the
-            // remaining space below it instead of sliding under it.
-            body.Controls.SetChildIndex(section, 0);
+            // Docking runs from the back of the z-order to the front. Index 0 puts tileGrid in
+            // front, so it is docked last and fills the space below section instead of sliding
+            // under it.
+            body.Controls.SetChildIndex(tileGrid, 0);
             tileGrid.Resize += delegate { ResizeTiles(); };
 
             var toolTip = new ToolTip();

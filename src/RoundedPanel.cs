@@ -33,7 +33,7 @@ internal class RoundedPanel : Panel
         {
             // Clipping to the card path makes the 7 px stripe follow the rounded left corners. The
             // old clip is restored so later painting isn't cut off.
-            var oldClip = g.Clip;
+            using var oldClip = g.Clip;
             using (var path = GraphicTools.Rounded(bounds, 18))
             {
                 g.SetClip(path);

@@ -170,7 +170,7 @@ namespace VelneNo
                 // The gloss covers only the top half. Its brush rectangle is one pixel taller on
                 // each side so the gradient edge does not show as a seam; the previous clip is put
                 // back afterwards.
-                using (GraphicsPath glossPath = GraphicTools.Rounded(ir, iconRadius)) { Region oldClip = g.Clip; g.SetClip(glossPath); using (LinearGradientBrush lb = new LinearGradientBrush(new Rectangle(gloss.X,gloss.Y-1,gloss.Width,gloss.Height+2), Color.FromArgb(46,255,255,255), Color.FromArgb(0,255,255,255), 90)) g.FillRectangle(lb, gloss); g.Clip = oldClip; }
+                using (GraphicsPath glossPath = GraphicTools.Rounded(ir, iconRadius)) { using Region oldClip = g.Clip; g.SetClip(glossPath); using (LinearGradientBrush lb = new LinearGradientBrush(new Rectangle(gloss.X,gloss.Y-1,gloss.Width,gloss.Height+2), Color.FromArgb(46,255,255,255), Color.FromArgb(0,255,255,255), 90)) g.FillRectangle(lb, gloss); g.Clip = oldClip; }
                 int glyph = (int)(iconSize * .60f); DrawLargeIcon(g, new Rectangle(ir.X + (iconSize-glyph)/2, ir.Y + (iconSize-glyph)/2, glyph, glyph), styleKey, Color.White, ink);
             }
 

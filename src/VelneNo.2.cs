@@ -95,7 +95,7 @@ namespace VelneNo
                             // These use fixed indexes and depend on the order in Defaults(): 0 is
                             // Internet, 1 is E-mail, 4 is family call.
                             settings.Tiles[0].Target = Read(legacy, "InternetUrl", settings.Tiles[0].Target);
-                            settings.Tiles[1].Target = Read(legacy, "MailUrl", "");
+                            settings.Tiles[1].Target = Read(legacy, "MailUrl", settings.Tiles[1].Target);
                             settings.Tiles[4].Target = Read(legacy, "CallUrl", "");
                         }
                     }

@@ -55,7 +55,7 @@ public class SettingsFileTests
         Ui.Fresh();
         Write(Local("SnadnyPocitac", "nastaveni.xml"), "<Nastaveni><Greeting>Ahoj</Greeting><SupportName>Petr</SupportName><InternetUrl>https://www.google.cz/</InternetUrl><CallUrl>https://meet.example.cz/</CallUrl></Nastaveni>");
         var imported = AppSettings.Load();
-        Assert.Equal(("Ahoj", "Petr", "https://www.google.cz/", "", "https://meet.example.cz/"),
+        Assert.Equal(("Ahoj", "Petr", "https://www.google.cz/", "https://email.seznam.cz/", "https://meet.example.cz/"),
             (imported.Greeting, imported.SupportPerson, imported.Tiles[0].Target, imported.Tiles[1].Target, imported.Tiles[4].Target));
         Assert.False(File.Exists(AppSettings.SettingsPath));
 

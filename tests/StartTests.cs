@@ -17,6 +17,8 @@ public class StartTests
         Assert.Equal(new[] { "E-mail", "Fotografie", "Dokumenty", "Volání s rodinou", "Potřebuji pomoc" }, Ui.All<TileButton>(window).Select(t => t.TileName));
         Assert.EndsWith(", Karle.", Ui.Get<Label>(window, "greetingHeadline").Text);
         Assert.StartsWith("DEMO  •  zbývá 29 dní", Ui.Get<Label>(window, "status").Text);
+        // The tile grid starts below the section row rather than under it.
+        Assert.True(Ui.Tile(window, "E-mail").Parent.Top >= Ui.Get<Panel>(window, "section").Bottom);
     }
 
     [Fact]
