@@ -345,10 +345,10 @@ namespace VelneNo
                 int titleWidth = Math.Max(Px(125), Math.Min(Px(235), (int)(w * 0.18)));
                 logoText.SetBounds(liveLeft, (h - Px(55)) / 2, titleWidth, Px(55));
                 statusLeft = logoText.Right;
-                float logoSemibold = (w < 1100 ? 18.5f : 22.5f) * Theme.TextScale;
+                float wordmarkFontSize = (w < 1100 ? 18.5f : 22.5f) * Theme.TextScale;
                 // A new Font is made only when the size really changes by more than 0.1, avoiding
                 // font churn on every resize.
-                if (Math.Abs(logoText.Font.Size - logoSemibold) > 0.1f) logoText.Font = new Font("Segoe UI Semibold", logoSemibold, FontStyle.Regular);
+                if (Math.Abs(logoText.Font.Size - wordmarkFontSize) > 0.1f) logoText.Font = new Font("Segoe UI Semibold", wordmarkFontSize, FontStyle.Regular);
             }
             int centerX = w / 2;
             int greetingMinLeft = (showWordmark ? statusLeft : (logo != null ? logo.Right : Px(16))) + Px(13);
@@ -532,8 +532,8 @@ namespace VelneNo
             int statusWidth = Math.Min(Px(560), available);
             int statusHeight = Math.Min(Px(28), h - Px(12));
             status.SetBounds(leftBound + (available - statusWidth) / 2, (h - statusHeight) / 2, statusWidth, statusHeight);
-            float footerSemibold = (w < Px(850) ? 8.7f : 9.5f) * Theme.TextScale;
-            if (Math.Abs(status.Font.Size - footerSemibold) > 0.1f) status.Font = new Font("Segoe UI Semibold", footerSemibold, FontStyle.Regular);
+            float statusFontSize = (w < Px(850) ? 8.7f : 9.5f) * Theme.TextScale;
+            if (Math.Abs(status.Font.Size - statusFontSize) > 0.1f) status.Font = new Font("Segoe UI Semibold", statusFontSize, FontStyle.Regular);
         }
 
         private void ApplyTextMode()

@@ -42,9 +42,9 @@ namespace VelneNo {
             help.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             Controls.Add(help);
 
-            Label oblastLabel = Theme.Label("Oblast", 10.5F, true);
-            oblastLabel.SetBounds(28, 116, 250, 25);
-            Controls.Add(oblastLabel);
+            Label categoryLabel = Theme.Label("Oblast", 10.5F, true);
+            categoryLabel.SetBounds(28, 116, 250, 25);
+            Controls.Add(categoryLabel);
             category = new ComboBox();
             category.DropDownStyle = ComboBoxStyle.DropDownList;
             category.FlatStyle = FlatStyle.Flat;

@@ -83,7 +83,7 @@ namespace VelneNo
         }
         /// <summary>
         /// Unknown keys, including "web", get the default colour. Some keys share a colour on
-        /// purpose of the switch, e.g. photos and games, map and whatsapp, documents and delivery.
+        /// purpose, e.g. photos and games, map and whatsapp, documents and delivery.
         /// </summary>
         internal static Color Ink(string key)
         {
@@ -157,9 +157,9 @@ namespace VelneNo
             {
                 using (GraphicsPath icon = GraphicTools.Rounded(ir, iconRadius))
                 { using (SolidBrush b = new SolidBrush(Theme.Background)) g.FillPath(b, icon); using (Pen p = new Pen(Theme.Border)) g.DrawPath(p, icon); }
-                int is2 = (int)(iconSize * .62f);
+                int innerSize = (int)(iconSize * .62f);
                 g.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                g.DrawIcon(associatedIcon, new Rectangle(ir.X + (iconSize - is2)/2, ir.Y + (iconSize - is2)/2, is2, is2));
+                g.DrawIcon(associatedIcon, new Rectangle(ir.X + (iconSize - innerSize)/2, ir.Y + (iconSize - innerSize)/2, innerSize, innerSize));
             }
             else
             {
