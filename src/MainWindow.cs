@@ -72,7 +72,7 @@ namespace VelneNo
 
             header = new GradientPanel { Dock = DockStyle.Fill, Margin = new Padding(0) };
             root.Controls.Add(header, 0, 0);
-            var logo = new PrimaLogo { };
+            var logo = new PrimaLogo();
             logo.SetBounds(24, 25, 62, 62);
             header.Controls.Add(logo);
             var logoText = Theme.Label("KLIDKLIK", 24, true, Color.White);
@@ -306,8 +306,7 @@ namespace VelneNo
 
         private void LayoutHeader()
         {
-            var size = header.ClientSize;
-            int w = size.Width, h = header.ClientSize.Height;
+            int w = header.ClientSize.Width, h = header.ClientSize.Height;
             // Skips layout while the header is too small, as happens before the form is shown, to
             // avoid negative bounds.
             if (w < 200 || h < 50) return;
@@ -512,8 +511,7 @@ namespace VelneNo
 
         private void LayoutFooter()
         {
-            var size = footer.ClientSize;
-            int w = size.Width, h = footer.ClientSize.Height;
+            int w = footer.ClientSize.Width, h = footer.ClientSize.Height;
             // Same early exit as the header for sizes too small to lay out.
             if (w < 170 || h < 36) return;
             int button = Math.Max(38, Math.Min(Px(54), h - Px(9)));
